@@ -5,7 +5,7 @@
     var webview = window.chrome && window.chrome.webview;
     if (!webview) return;
     var sheets = { "KIOSK Remote": "remote", "Objectlabels": "labels", "Bitmap Studio": "bitmap", "Kabelplan": "cable" };
-    // One element for every message, so a new theme replaces the previous one instead of stacking on it.
+    // One element serves every message, so a new theme replaces the previous one instead of stacking on it.
     var style = document.createElement("style");
     webview.addEventListener("message", function (event)
     {

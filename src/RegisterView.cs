@@ -50,7 +50,7 @@ namespace BellaZa
                 {
                     // c is the point below a, one row of 37 further on. Each cell becomes two
                     // triangles.
-                    int a = row * 37 + col, b = a + 1, c = a + 36 + 1, d = c + 1;
+                    int a = row * 37 + col, b = a + 1, c = a + 37, d = c + 1;
                     photoMesh.TriangleIndices.Add(a); photoMesh.TriangleIndices.Add(c); photoMesh.TriangleIndices.Add(b);
                     photoMesh.TriangleIndices.Add(b); photoMesh.TriangleIndices.Add(c); photoMesh.TriangleIndices.Add(d);
                 }
@@ -239,7 +239,7 @@ namespace BellaZa
                 for (int row = col + 1; row < 8; row++) if (Math.Abs(m[row, col]) > Math.Abs(m[pivot, col])) pivot = row;
                 // A near-zero pivot means three corners are collinear or coincide, so no map
                 // exists.
-                if (Math.Abs(m[pivot, col]) < .0000000001) throw new InvalidOperationException("Het kassascherm kan niet worden uitgelijnd.");
+                if (Math.Abs(m[pivot, col]) < 1e-10) throw new InvalidOperationException("Het kassascherm kan niet worden uitgelijnd.");
                 for (int k = col; k <= 8; k++) { double temp = m[col, k]; m[col, k] = m[pivot, k]; m[pivot, k] = temp; }
                 double pivotValue = m[col, col];
                 for (int k = col; k <= 8; k++) m[col, k] /= pivotValue;

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
@@ -20,7 +19,7 @@ namespace BellaZa
         /// The default limit of the JavaScriptSerializer is raised to 1 MiB so the combined CSS
         /// text can still serialize.
         /// </summary>
-        public static string Json(object value) { var serializer = new JavaScriptSerializer { MaxJsonLength = 1048576 }; return serializer.Serialize(value); }
+        public static string Json(object value) { return new JavaScriptSerializer { MaxJsonLength = 1048576 }.Serialize(value); }
 
         public static async Task Install(CoreWebView2 core, string directory)
         {
